@@ -36,13 +36,14 @@ namespace RssReader30
         {
             Feeds.Clear();
             FeedFile = "";
+            IsUrl = false;
             return (true);
         }
 
         bool Load(string Content)
         {
-            Regex FirstRegex  = new Regex(@"^([a-zA-Z]+): ([^\n^\r]*)(?:\n|\r\n|)", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Multiline);
-            Regex SecondRegex = new Regex(@"\G^[ \t]([^\n^\r]*)(?:\n|\r\n|)",       RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex FirstRegex  = new Regex(@"^([a-zA-Z]+): ([^\n\r]*)(?:\n|\r\n|)", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex SecondRegex = new Regex(@"\G^[ \t]([^\n\r]*)(?:\n|\r\n|)",       RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Multiline);
             string name  = "";
             string value = "";
             RssFeedData Feed = new RssFeedData();
@@ -137,12 +138,11 @@ namespace RssReader30
                     Writer.WriteLine(pair.Key + ": " + pair.Value.Replace("\r\n", "\r\n "));
                     if (pair.Key == "title")
                     {
-                        // The guid is the MD5 of the title's UTF-16 bytes, written as unpadded
-                        // hex, so a byte of 0x0a is written as "a" and guids vary in length.
+                        // The guid is the MD5 of the title's UTF-16 bytes, two hex digits a byte.
                         byte[] x = md5.ComputeHash(System.Text.Encoding.Unicode.GetBytes(pair.Value));
                         Writer.Write("guid: ");
                         foreach (byte i in x)
-                            Writer.Write(i.ToString("x"));
+                            Writer.Write(i.ToString("x2"));
                         Writer.WriteLine();
                     }
                 }
