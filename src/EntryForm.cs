@@ -47,8 +47,11 @@ namespace RssReader30
             Grid.EndEdit();
             Data.Clear();
             foreach (DataGridViewRow Row in Grid.Rows)
-                if (Row.Cells[0].Value != null && Row.Cells[0].Value.ToString() != "")
-                    Data[Row.Cells[0].Value.ToString().ToLower()] = Convert.ToString(Row.Cells[1].Value);
+            {
+                string Name = Convert.ToString(Row.Cells[0].Value);
+                if (Name != "")
+                    Data[Name.ToLower()] = Convert.ToString(Row.Cells[1].Value);
+            }
         }
     }
 }
