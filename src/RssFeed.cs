@@ -93,7 +93,7 @@ namespace RssReader30
                 string Content = Reader.ReadToEnd();
                 Reader.Close();
                 return (Load(Content));
-            } catch (System.IO.FileNotFoundException)
+            } catch (System.IO.IOException)
             {
                 return (false);
             }
@@ -131,8 +131,9 @@ namespace RssReader30
             MD5 md5 = new MD5CryptoServiceProvider();
             foreach (RssFeedData Feed in Feeds)
             {
+                // A stored guid is left out where the title gives a fresh one, so a reload keeps the fresh one.
                 foreach (KeyValuePair<string, string> pair in Feed)
-                    if (pair.Value.Length > 0)
+                    if (pair.Value.Length > 0 && (pair.Key != "guid" || !Feed.ContainsKey("title") || Feed["title"].Length == 0))
                 {
                     // Continuation lines get a leading space so Load reads them back as one value.
                     Writer.WriteLine(pair.Key + ": " + pair.Value.Replace("\r\n", "\r\n "));

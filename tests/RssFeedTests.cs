@@ -55,6 +55,7 @@ namespace RssReader30
         public void OpenOfAMissingFileFails()
         {
             Assert.False(new RssFeed().Open(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())));
+            Assert.False(new RssFeed().Open(Path.Combine(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), "feed.txt")));
         }
 
         // Save and Save(path)
