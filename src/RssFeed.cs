@@ -42,12 +42,12 @@ namespace RssReader30
 
         bool Load(string Content)
         {
-            Regex FirstRegex  = new Regex(@"^([a-zA-Z]+): ([^\n\r]*)(?:\n|\r\n|)", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Multiline);
-            Regex SecondRegex = new Regex(@"\G^[ \t]([^\n\r]*)(?:\n|\r\n|)",       RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex KeyLineRegex      = new Regex(@"^([a-zA-Z]+): ([^\n\r]*)(?:\n|\r\n|)", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex ContinuationRegex = new Regex(@"\G^[ \t]([^\n\r]*)(?:\n|\r\n|)",       RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Multiline);
             string name  = "";
             string value = "";
             RssFeedData Feed = new RssFeedData();
-            Match LineMatch = FirstRegex.Match(Content);
+            Match LineMatch = KeyLineRegex.Match(Content);
             
             while (LineMatch.Success)
             {
@@ -55,7 +55,7 @@ namespace RssReader30
                 value = LineMatch.Groups[2].Value;
                 // Lines starting with a space or tab continue the previous value; \G keeps them
                 // contiguous, and each is joined with "\r\n" after dropping its one leading blank.
-                for (Match NextLineMatch = SecondRegex.Match(Content, LineMatch.Index + LineMatch.Length); NextLineMatch.Success; NextLineMatch = NextLineMatch.NextMatch())
+                for (Match NextLineMatch = ContinuationRegex.Match(Content, LineMatch.Index + LineMatch.Length); NextLineMatch.Success; NextLineMatch = NextLineMatch.NextMatch())
                     value += "\r\n" + NextLineMatch.Groups[1];
                 try
                 {
