@@ -140,10 +140,10 @@ namespace RssReader30
                     if (pair.Key == "title")
                     {
                         // The guid is the MD5 of the title's UTF-16 bytes, two hex digits a byte.
-                        byte[] x = md5.ComputeHash(System.Text.Encoding.Unicode.GetBytes(pair.Value));
+                        byte[] Hash = md5.ComputeHash(System.Text.Encoding.Unicode.GetBytes(pair.Value));
                         Writer.Write("guid: ");
-                        foreach (byte i in x)
-                            Writer.Write(i.ToString("x2"));
+                        foreach (byte HashByte in Hash)
+                            Writer.Write(HashByte.ToString("x2"));
                         Writer.WriteLine();
                     }
                 }
